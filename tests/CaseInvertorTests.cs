@@ -23,6 +23,11 @@ namespace Syrovan.Biztalk.PipComponents.CaseInvertor.Tests
             return component;
         }
 
+        private static BaseMessage Message()
+        {
+            return new BaseMessage { BodyPart = new BaseMessagePart(new MemoryStream(Encoding.ASCII.GetBytes(Document))) };
+        }
+
         private static string Body(IBaseMessage message)
         {
             return new StreamReader(message.BodyPart.Data).ReadToEnd();
@@ -32,7 +37,7 @@ namespace Syrovan.Biztalk.PipComponents.CaseInvertor.Tests
         public void ExecuteLowerCasesInnerMarkupAndTracksNewStream()
         {
             var context = new PipelineContext();
-            var message = new BaseMessage { BodyPart = new BaseMessagePart(new MemoryStream(Encoding.ASCII.GetBytes(Document))) };
+            var message = Message();
 
             IBaseMessage result = ((IComponent)Loaded("lower")).Execute(context, message);
 
@@ -44,7 +49,7 @@ namespace Syrovan.Biztalk.PipComponents.CaseInvertor.Tests
         [Fact]
         public void ExecuteUpperCasesForAnyOtherValue()
         {
-            var message = new BaseMessage { BodyPart = new BaseMessagePart(new MemoryStream(Encoding.ASCII.GetBytes(Document))) };
+            var message = Message();
 
             ((IComponent)Loaded("Upper")).Execute(new PipelineContext(), message);
 
