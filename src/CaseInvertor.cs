@@ -134,23 +134,26 @@ namespace Syrovan.Biztalk.PipComponents.CaseInvertor
                     XmlElement rootElement = xmlDoc.DocumentElement;
                     xmlNmsp = rootElement.NamespaceURI;
                     _documentText = new StringBuilder();
-                    // The root is rebuilt with its qualified name and an ns0 prefix bound to its
+                    // The root is rebuilt with its qualified name and its own prefix bound to its
                     // namespace URI; attributes on the root are not carried over.
-                    _documentText.Append("<" + rootElement.Name + "  xmlns:ns0='" + xmlNmsp + "'>");
+                    _documentText.Append("<" + rootElement.Name + "  xmlns" + (rootElement.Prefix.Length > 0 ? ":" + rootElement.Prefix : "") + "='" + xmlNmsp + "'>");
 
+                    // Only text and attribute values change case, so names, namespace declarations
+                    // and entity references stay as they are.
+                    foreach (XmlNode node in rootElement.SelectNodes(".//text() | .//@*"))
+                    {
+                        // Any value other than "lower", in any casing, selects upper case.
+                        if (Case.ToUpper() == "LOWER")
+                        {
+                            node.Value = node.Value.ToLower();
+                        }
+                        else
+                        {
+                            node.Value = node.Value.ToUpper();
+                        }
+                    }
                     _inerDocumentText = new StringBuilder(rootElement.InnerXml);
-                    // Any value other than "lower", in any casing, selects upper case.
-                    if (Case.ToUpper() == "LOWER")
-                    {
-                        // Case conversion covers the whole inner markup, so element names,
-                        // prefixes, attribute names and values, and entity references change along
-                        // with the text.
-                        innerdocumentText = _inerDocumentText.ToString().ToLower();
-                    }
-                    else
-                    {
-                        innerdocumentText = _inerDocumentText.ToString().ToUpper();
-                    }
+                    innerdocumentText = _inerDocumentText.ToString();
 
                     _documentText.Append(innerdocumentText);
                     _documentText.Append("</" + rootElement.Name + ">");
@@ -158,7 +161,7 @@ namespace Syrovan.Biztalk.PipComponents.CaseInvertor
                     
                     //create an empty stream with abcve tevt, assign it to 
                     //iBmsgPart.Data and return this metod
-                    byte[] _byteInfo = System.Text.Encoding.ASCII.GetBytes(_documentText.ToString());
+                    byte[] _byteInfo = System.Text.Encoding.UTF8.GetBytes(_documentText.ToString());
                     MemoryStream _outMemStream = new MemoryStream();
                     _outMemStream.Write(_byteInfo, 0, _byteInfo.Length);
                     // Rewind so the next pipeline stage reads from the first byte.

@@ -9,7 +9,7 @@ namespace Syrovan.Biztalk.PipComponents.CaseInvertor.Tests
 
     public class CaseInvertorTests
     {
-        private const string Document = "<ns0:Order xmlns:ns0='http://x/Order'><Item Code='aB'>Hello</Item></ns0:Order>";
+        private const string Document = "<ns0:Order xmlns:ns0='http://x/Order'><Item Code='aB'>Héllo &amp; Co</Item></ns0:Order>";
 
         private static CaseInvertor Loaded(object caseValue)
         {
@@ -23,9 +23,9 @@ namespace Syrovan.Biztalk.PipComponents.CaseInvertor.Tests
             return component;
         }
 
-        private static BaseMessage Message()
+        private static BaseMessage Message(string document = Document)
         {
-            return new BaseMessage { BodyPart = new BaseMessagePart(new MemoryStream(Encoding.ASCII.GetBytes(Document))) };
+            return new BaseMessage { BodyPart = new BaseMessagePart(new MemoryStream(Encoding.UTF8.GetBytes(document))) };
         }
 
         private static string Body(IBaseMessage message)
@@ -34,7 +34,7 @@ namespace Syrovan.Biztalk.PipComponents.CaseInvertor.Tests
         }
 
         [Fact]
-        public void ExecuteLowerCasesInnerMarkupAndTracksNewStream()
+        public void ExecuteLowerCasesTextAndTracksNewStream()
         {
             var context = new PipelineContext();
             var message = Message();
@@ -42,7 +42,7 @@ namespace Syrovan.Biztalk.PipComponents.CaseInvertor.Tests
             IBaseMessage result = ((IComponent)Loaded("lower")).Execute(context, message);
 
             Assert.Same(message, result);
-            Assert.Equal("<ns0:Order  xmlns:ns0='http://x/Order'><item code=\"ab\">hello</item></ns0:Order>", Body(result));
+            Assert.Equal("<ns0:Order  xmlns:ns0='http://x/Order'><Item Code=\"ab\">héllo &amp; co</Item></ns0:Order>", Body(result));
             Assert.Equal(new object[] { result.BodyPart.Data }, ((ResourceTracker)context.ResourceTracker).Resources);
         }
 
@@ -53,7 +53,11 @@ namespace Syrovan.Biztalk.PipComponents.CaseInvertor.Tests
 
             ((IComponent)Loaded("Upper")).Execute(new PipelineContext(), message);
 
-            Assert.Equal("<ns0:Order  xmlns:ns0='http://x/Order'><ITEM CODE=\"AB\">HELLO</ITEM></ns0:Order>", Body(message));
+            Assert.Equal("<ns0:Order  xmlns:ns0='http://x/Order'><Item Code=\"AB\">HÉLLO &amp; CO</Item></ns0:Order>", Body(message));
+
+            var unprefixed = Message("<Order xmlns='urn:o'><Item>x</Item></Order>");
+            ((IComponent)Loaded("Upper")).Execute(new PipelineContext(), unprefixed);
+            Assert.Equal("<Order  xmlns='urn:o'><Item xmlns=\"urn:o\">X</Item></Order>", Body(unprefixed));
         }
 
         [Fact]
