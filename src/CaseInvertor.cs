@@ -85,11 +85,11 @@ namespace Syrovan.Biztalk.PipComponents.CaseInvertor
             catch (ArgumentException ex)
             {
 
-                System.Diagnostics.EventLog.WriteEntry("PipelineCompLogging", ex.Message);
+                WriteLogEntry("PipelineCompLogging", ex.Message);
             }
             catch (Exception ex)
             {
-                System.Diagnostics.EventLog.WriteEntry("PipelineCompLogging", ex.Message);
+                WriteLogEntry("PipelineCompLogging", ex.Message);
 
             }
             // A missing or unreadable property falls back to lower case.
@@ -157,7 +157,7 @@ namespace Syrovan.Biztalk.PipComponents.CaseInvertor
 
                     _documentText.Append(innerdocumentText);
                     _documentText.Append("</" + rootElement.Name + ">");
-                    EventLog.WriteEntry("SyrovanLogs", _documentText.ToString());
+                    WriteLogEntry("SyrovanLogs", _documentText.ToString());
                     
                     //create an empty stream with abcve tevt, assign it to 
                     //iBmsgPart.Data and return this metod
@@ -178,6 +178,18 @@ namespace Syrovan.Biztalk.PipComponents.CaseInvertor
             
         }
         #endregion
+
+        // An event log that can't be written fails neither loading nor the message.
+        private static void WriteLogEntry(string source, string message)
+        {
+            try
+            {
+                EventLog.WriteEntry(source, message);
+            }
+            catch (Exception)
+            {
+            }
+        }
     }
 
 }

@@ -74,6 +74,23 @@ namespace Syrovan.Biztalk.PipComponents.CaseInvertor.Tests
         }
 
         [Fact]
+        public void EventLogThatCannotBeWrittenFailsNeitherLoadNorExecute()
+        {
+            string logType = Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE");
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:/dev/null/log");
+            try
+            {
+                var message = Message();
+                ((IComponent)Loaded(null)).Execute(new PipelineContext(), message);
+                Assert.StartsWith("<ns0:Order  xmlns:ns0='http://x/Order'><Item Code=\"ab\">", Body(message));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", logType);
+            }
+        }
+
+        [Fact]
         public void LoadFallsBackToLowerAndSaveWritesCaseBack()
         {
             Assert.Equal("Lower", Loaded(null).Case);
