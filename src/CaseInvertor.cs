@@ -123,14 +123,14 @@ namespace Syrovan.Biztalk.PipComponents.CaseInvertor
             // Without a body part or data stream the message passes through unchanged.
             if (iBmsgPart != null)
             {
-                Stream originalStrem = iBmsgPart.GetOriginalDataStream();
-                if (originalStrem != null)
+                Stream originalStream = iBmsgPart.GetOriginalDataStream();
+                if (originalStream != null)
                 {
                     XmlDocument xmlDoc = new XmlDocument();
                     // With no resolver, external DTDs and entities are never fetched while
                     // loading.
                     xmlDoc.XmlResolver = null;
-                    xmlDoc.Load(originalStrem);
+                    xmlDoc.Load(originalStream);
                     XmlElement rootElement = xmlDoc.DocumentElement;
                     xmlNmsp = rootElement.NamespaceURI;
                     _documentText = new StringBuilder();
