@@ -118,7 +118,6 @@ namespace Syrovan.Biztalk.PipComponents.CaseInvertor
             StringBuilder _documentText=null;
             string xmlNmsp = string.Empty;
             string innerdocumentText = string.Empty;
-            StringBuilder _inerDocumentText = null;
 
             // Without a body part or data stream the message passes through unchanged.
             if (iBmsgPart != null)
@@ -152,8 +151,7 @@ namespace Syrovan.Biztalk.PipComponents.CaseInvertor
                             node.Value = node.Value.ToUpper();
                         }
                     }
-                    _inerDocumentText = new StringBuilder(rootElement.InnerXml);
-                    innerdocumentText = _inerDocumentText.ToString();
+                    innerdocumentText = rootElement.InnerXml;
 
                     _documentText.Append(innerdocumentText);
                     _documentText.Append("</" + rootElement.Name + ">");
