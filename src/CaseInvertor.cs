@@ -157,8 +157,8 @@ namespace Syrovan.Biztalk.PipComponents.CaseInvertor
                     _documentText.Append("</" + rootElement.Name + ">");
                     WriteLogEntry("SyrovanLogs", _documentText.ToString());
                     
-                    //create an empty stream with abcve tevt, assign it to 
-                    //iBmsgPart.Data and return this metod
+                    //create a stream with the above text, assign it to
+                    //iBmsgPart.Data and return the message
                     byte[] _byteInfo = System.Text.Encoding.UTF8.GetBytes(_documentText.ToString());
                     MemoryStream _outMemStream = new MemoryStream();
                     _outMemStream.Write(_byteInfo, 0, _byteInfo.Length);
